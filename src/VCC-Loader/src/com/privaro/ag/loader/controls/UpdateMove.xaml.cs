@@ -1,0 +1,21 @@
+using com.privaro.ag.loader.entities;
+using com.privaro.ag.loader.language;
+using System.Windows.Controls;
+
+namespace com.privaro.ag.loader.controls {
+
+    public partial class UpdateMove : UserControl {
+
+        // private
+        private SoftwareUpdate update = null;
+
+        public UpdateMove() {
+            InitializeComponent();
+        }
+
+        public void show(SoftwareUpdate update) {
+            this.update = update;
+            this.Visibility = System.Windows.Visibility.Visible;
+        }
+    }
+}

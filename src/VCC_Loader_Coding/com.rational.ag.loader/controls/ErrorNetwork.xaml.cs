@@ -1,0 +1,43 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+
+namespace com.rational.ag.loader.controls
+{
+    //===================
+    // USER CONTROL CLASS
+    //===================
+    public partial class ErrorNetwork : UserControl
+    {
+        public event EventHandler restartUpdate;
+        public event EventHandler showSettings;
+
+        public ErrorNetwork()
+        {
+            this.InitializeComponent();
+        }
+
+        public void showError()
+        {
+            this.Visibility = System.Windows.Visibility.Visible;
+        }
+
+        private void contentButtonRetry_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (this.restartUpdate != null)
+            {
+                this.restartUpdate(this, e);
+            }
+        }
+
+        private void contentButton_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (this.showSettings != null)
+            {
+                this.showSettings(this, e);
+            }
+        }
+    }
+}
