@@ -1,6 +1,5 @@
 using com.rational.ag.loader.io;
 using System;
-using System.Configuration;
 using System.Windows;
 using System.Threading;
 using System.Globalization;

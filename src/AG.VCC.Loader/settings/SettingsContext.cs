@@ -176,6 +176,7 @@ namespace com.rational.ag.loader.settings {
                 connection = DatabaseConnection.createConnection();
                 command = new SQLiteCommand(DatabaseScripts.software_select, connection);
                 reader = command.ExecuteReader();
+                software.Clear();
                 while (reader.Read()) {
                     Software current = new Software();
                     if (! reader.IsDBNull(0)) {

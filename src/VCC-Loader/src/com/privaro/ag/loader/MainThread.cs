@@ -1,12 +1,12 @@
 using System.Reflection;
 
-namespace com.privaro.ag.loader {
+namespace com.rational.ag.loader {
 
-    using com.privaro.ag.loader.connection;
-    using com.privaro.ag.loader.entities;
-    using com.privaro.ag.loader.io;
-    using com.privaro.ag.loader.exceptions;
-    using com.privaro.ag.loader.settings;
+    using com.rational.ag.loader.connection;
+    using com.rational.ag.loader.entities;
+    using com.rational.ag.loader.io;
+    using com.rational.ag.loader.exceptions;
+    using com.rational.ag.loader.settings;
     using System;
     using System.Diagnostics;
     using System.IO;

@@ -1,9 +1,9 @@
-using com.privaro.ag.loader.entities;
-using com.privaro.ag.loader.io;
-using com.privaro.ag.loader.language;
+using com.rational.ag.loader.entities;
+using com.rational.ag.loader.io;
+using com.rational.ag.loader.language;
 using System.Windows.Controls;
 
-namespace com.privaro.ag.loader.controls {
+namespace com.rational.ag.loader.controls {
     public partial class UpdateDownload : UserControl {
 
         // private

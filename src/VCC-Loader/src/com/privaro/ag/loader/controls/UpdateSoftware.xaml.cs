@@ -1,12 +1,12 @@
-using com.privaro.ag.loader.entities;
-using com.privaro.ag.loader.io;
-using com.privaro.ag.loader.language;
+using com.rational.ag.loader.entities;
+using com.rational.ag.loader.io;
+using com.rational.ag.loader.language;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace com.privaro.ag.loader.controls {
+namespace com.rational.ag.loader.controls {
 
     public partial class UpdateSoftware : UserControl {
 
