@@ -20,7 +20,7 @@ namespace com.rational.ag.loader.tests {
 			Assert.Equal("", Workspace.logAtStart);
 			Assert.True(File.Exists("conf/application.db"));
 			Assert.False(File.Exists("conf/configuration.ini"));
-			Assert.Equal("localhost:1", SettingsContext.get("clientHost"));
+			Assert.Equal("localhost:1", Workspace.hostAtStart);
 			Assert.Equal("EN", SettingsContext.get("clientLanguage"));
 			Assert.Contains(SettingsContext.getSoftware(), software => software.key == "software-first" && software.channel == "release");
 			Assert.Equal(32, SettingsContext.get("clientId").Length);

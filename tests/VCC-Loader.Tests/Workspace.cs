@@ -15,12 +15,13 @@ namespace com.rational.ag.loader.tests {
 	static class Workspace {
 		public static readonly string root = Path.Combine(Path.GetTempPath(), "vcc-loader-tests-" + Guid.NewGuid().ToString("N"));
 		public static readonly string logAtStart;
+		public static readonly string hostAtStart;
 
 		static Workspace() {
 			Directory.CreateDirectory(Path.Combine(root, "loader/conf"));
 			Directory.SetCurrentDirectory(Path.Combine(root, "loader"));
 			File.WriteAllText("conf/configuration.ini", "# installation\nupdate.host=https://localhost:1\nupdate.key=software-first\nsoftware.language=EN\n");
-			SettingsContext.get("clientId");
+			hostAtStart = SettingsContext.get("clientHost");
 			logAtStart = File.Exists("../logs/application.log") ? File.ReadAllText("../logs/application.log") : "";
 		}
 

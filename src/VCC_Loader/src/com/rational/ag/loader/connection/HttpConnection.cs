@@ -73,21 +73,22 @@ namespace com.rational.ag.loader.connection {
 		public void checkResponseState(WebException exception, bool careNotFound) {
 			if(exception.Status == WebExceptionStatus.ProtocolError && exception.Response != null) {
 				var response                  = (HttpWebResponse)exception.Response;
+				var statusCode                = response.StatusCode;
 				response.Close();
 				
 				// resources not found **********************************************************
-				if(response.StatusCode == HttpStatusCode.Gone) {
+				if(statusCode == HttpStatusCode.Gone) {
 					if(careNotFound) {
 						throw new NotFoundException();
 					}
 					
 				// webservice not available *****************************************************	
-				} else if(response.StatusCode == HttpStatusCode.ServiceUnavailable) {
+				} else if(statusCode == HttpStatusCode.ServiceUnavailable) {
 					throw new MaintenanceException();
 				}
 				
 				// webservice currently not available *******************************************	
-				else if(response.StatusCode == HttpStatusCode.InternalServerError) {
+				else if(statusCode == HttpStatusCode.InternalServerError) {
 					throw new IOException(exception.Message);
 				} else {
 					throw exception;
