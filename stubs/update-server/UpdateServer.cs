@@ -78,7 +78,7 @@ namespace com.rational.ag.updateserver {
 				if(softwareFile < 1 || softwareFile > files.Length) {
 					return Results.StatusCode(StatusCodes.Status410Gone);
 				}
-				return Results.File(gzip(files[softwareFile - 1]), "application/octet-stream", enableRangeProcessing: true);
+				return Results.File(gzip(File.ReadAllBytes(files[softwareFile - 1].FullName)), "application/octet-stream", enableRangeProcessing: true);
 			});
 
 			app.MapPost("/api/v1/analytics", async (HttpRequest request) => {
@@ -114,19 +114,20 @@ namespace com.rational.ag.updateserver {
 		private static List<Dictionary<string, object>> listFiles(DirectoryInfo update) {
 			FileInfo[] files = sortedFiles(update);
 			return files.Select((file, index) => {
-				byte[] packed = gzip(file);
+				byte[] data = File.ReadAllBytes(file.FullName);
+				byte[] packed = gzip(data);
 				return new Dictionary<string, object> {
 					{ "fileId", index + 1 }, { "filePath", Path.GetRelativePath(update.FullName, file.FullName).Replace('\\', '/') },
-					{ "fileHash", md5(File.ReadAllBytes(file.FullName)) }, { "fileSize", file.Length },
+					{ "fileHash", md5(data) }, { "fileSize", file.Length },
 					{ "fileHashGzip", md5(packed) }, { "fileSizeGzip", (long)packed.Length }
 				};
 			}).ToList();
 		}
 
-		private static byte[] gzip(FileInfo file) {
+		private static byte[] gzip(byte[] data) {
 			using(MemoryStream output = new MemoryStream()) {
 				using(GZipStream stream = new GZipStream(output, CompressionLevel.Optimal)) {
-					stream.Write(File.ReadAllBytes(file.FullName));
+					stream.Write(data);
 				}
 				return output.ToArray();
 			}
