@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
 using com.rational.ag.loader.connection;
 using com.rational.ag.loader.entities;
@@ -124,6 +126,20 @@ namespace com.rational.ag.loader.tests {
 		public void updateLargerThanFreeSpaceEndsInStorageException() {
 			FileSystem.calculateRequiredSpace(new SoftwareUpdate { size = 1 });
 			Assert.Throws<StorageException>(() => FileSystem.calculateRequiredSpace(new SoftwareUpdate { size = long.MaxValue }));
+		}
+
+		[Fact]
+		public void clientUpdateWritesTheScriptThatReplacesAndRestartsTheLoader() {
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
+			Assert.Throws<Win32Exception>(() => new FileSystem().executeUpdateScript());
+
+			string loader = Directory.GetCurrentDirectory();
+			string script = File.ReadAllText("../update.cmd", Encoding.GetEncoding(852));
+			Assert.DoesNotContain("%{currentDirectory}", script);
+			Assert.Contains("xcopy \"" + loader + "\\update\\*\" \"" + loader + "\"", script);
+			Assert.Contains("rmdir /S /Q \"" + loader + "\\update\"", script);
+			Assert.Contains("start \"\" \"" + loader + "\\VCC-Loader.exe\"", script);
 		}
 	}
 }
