@@ -57,10 +57,8 @@ namespace com.rational.ag.loader.tests {
 			Assert.Single(SettingsContext.getSoftware(), software => software.key == "software-second");
 
 			SettingsContext.enableDebugMode();
-			reload();
 			Assert.All(SettingsContext.getSoftware(), software => Assert.Equal("debug", software.channel));
 			SettingsContext.enableReleaseMode();
-			reload();
 			Assert.All(SettingsContext.getSoftware(), software => Assert.Equal("release", software.channel));
 		}
 

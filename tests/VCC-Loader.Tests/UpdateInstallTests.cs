@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using com.rational.ag.loader.connection;
@@ -93,6 +94,31 @@ namespace com.rational.ag.loader.tests {
 			file.hash = "00000000000000000000000000000000";
 			Assert.Throws<CorruptedFileException>(() => new FileSystem().decompress(file, progress));
 			Assert.False(File.Exists("update/" + file.id));
+		}
+
+		[Fact]
+		public void fileUnpackedAgainReplacesTheOneAnEarlierAttemptLeft() {
+			SoftwareUpdate update = server.update("software-app");
+			SoftwareUpdateFile file = update.files.Single(candidate => candidate.path == "readme.txt");
+			HttpConnection connection = new HttpConnection();
+			for (int attempt = 0; attempt < 2; attempt++) {
+				connection.download(update, file, progress);
+				new FileSystem().decompress(file, progress);
+			}
+			Assert.Equal("version 2", File.ReadAllText("update/readme.txt"));
+		}
+
+		[Fact]
+		public void proxyModeSetBackToTheSystemsProxyReachesTheServerAgain() {
+			SettingsContext.set("proxyMode", "2");
+			SettingsContext.set("proxyServer", "http://localhost:1");
+			try {
+				Assert.Throws<WebException>(() => new HttpConnection().connect());
+			} finally {
+				SettingsContext.set("proxyMode", "1");
+				SettingsContext.set("proxyServer", null);
+			}
+			new HttpConnection().connect();
 		}
 
 		[Fact]

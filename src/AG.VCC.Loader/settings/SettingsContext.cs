@@ -227,6 +227,7 @@ namespace com.rational.ag.loader.settings {
             } finally {
                 DatabaseConnection.close(connection);
             }
+            loadSoftware();
         }
 
         public static void enableReleaseMode() {
@@ -241,6 +242,7 @@ namespace com.rational.ag.loader.settings {
             } finally {
                 DatabaseConnection.close(connection);
             }
+            loadSoftware();
         }
 
         #endregion

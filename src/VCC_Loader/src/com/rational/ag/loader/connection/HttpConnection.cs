@@ -41,6 +41,8 @@ namespace com.rational.ag.loader.connection {
 			
 			if(SettingsContext.get("proxyMode").Equals("0")) {
 				WebRequest.DefaultWebProxy = null;
+			} else if(SettingsContext.get("proxyMode").Equals("1")) {
+				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
 			} else if(SettingsContext.get("proxyMode").Equals("2")) {
 				if(SettingsContext.get("proxyServer") != null) {
 					WebRequest.DefaultWebProxy                    = new WebProxy(new Uri(SettingsContext.get("proxyServer")));
@@ -216,7 +218,7 @@ namespace com.rational.ag.loader.connection {
 			
 			file.percent              = 0;
 			byte[] buffer             = new byte[int.Parse(SettingsContext.get("clientDownloadBuffer"))];
-			int length                = 0;
+			long length               = 0;
 			int bytesRead             = 0;
 			long fileLength           = 0;
 
@@ -229,7 +231,7 @@ namespace com.rational.ag.loader.connection {
 
 			// resume download **************************************************************************
 			if(fileInfo.Exists && fileInfo.Length < file.sizeGzip) {
-				request.AddRange((int)fileInfo.Length);
+				request.AddRange(fileInfo.Length);
 				Logging.logInformation("Downloading: startByte=" + fileInfo.Length);
 			} else {
 				fileInfo.Delete();

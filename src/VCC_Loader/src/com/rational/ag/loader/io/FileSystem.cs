@@ -122,9 +122,9 @@ namespace com.rational.ag.loader.io {
 				try {
 					// create gzip
 					using(GZipStream gZipStream = new GZipStream(File.OpenRead(fileInfoSource.FullName), CompressionMode.Decompress)) {
-						using (FileStream outputStream = new FileStream(fileInfoDestination.FullName, FileMode.Append, FileAccess.Write)) {
+						using (FileStream outputStream = new FileStream(fileInfoDestination.FullName, FileMode.Create, FileAccess.Write)) {
 							byte[] buffer       = new byte[int.Parse(SettingsContext.get("clientDecompressionBuffer"))];
-							int length          = 0;
+							long length         = 0;
 							int bytesRead       = 0;
 
 							while ((bytesRead = gZipStream.Read(buffer, 0, buffer.Length)) > 0) {
