@@ -288,7 +288,7 @@ namespace com.rational.ag.loader {
             // stop <-freezing
             stopWatch.Stop();
 
-            // report update to privaro server
+            // report update to rational server
             httpConnection.sendUpdateReport(update, stopWatch.ElapsedMilliseconds);
 
             // rewrite settings.xml
@@ -334,7 +334,7 @@ namespace com.rational.ag.loader {
             // stop <-freezing
             stopWatch.Stop();
 
-            // report update to privaro server
+            // report update to rational server
             httpConnection.sendUpdateReport(update, stopWatch.ElapsedMilliseconds);
 
             // save update metadata

@@ -18,7 +18,7 @@ namespace com.rational.ag.loader.controls {
         }
 
         public void show(SoftwareUpdate update) {
-            privaroDonut.Percentage = 0.0;
+            rationalDonut.Percentage = 0.0;
 
             valueFileProgress.Content = ApplicationLanguage.updateDownloadDelimiterFile + " " + count + " " + ApplicationLanguage.updateDownloadDelimiterOf + " " + update.downloadFiles.Count + " " + ApplicationLanguage.updateDownloadDelimiterMode;
             foreach (SoftwareUpdateFile file in update.downloadFiles) {
@@ -35,9 +35,9 @@ namespace com.rational.ag.loader.controls {
 
             downloadedSize += update.downloadFiles[count - 1].sizeGzip;
             if (count < update.downloadFiles.Count) {
-                privaroDonut.Percentage = (100.0 * count / update.downloadFiles.Count);
+                rationalDonut.Percentage = (100.0 * count / update.downloadFiles.Count);
             } else {
-                privaroDonut.Percentage = 100.0;
+                rationalDonut.Percentage = 100.0;
             }
 
             valueFileProgress.Content = ApplicationLanguage.updateDownloadDelimiterFile + " " + count + " " + ApplicationLanguage.updateDownloadDelimiterOf + " " + update.downloadFiles.Count + " " + ApplicationLanguage.updateDownloadDelimiterMode;

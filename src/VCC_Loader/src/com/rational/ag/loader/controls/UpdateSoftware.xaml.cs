@@ -46,7 +46,7 @@ namespace com.rational.ag.loader.controls {
         }
 
         // event
-        private void PRIVAROButton_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
+        private void RATIONALButton_MouseLeftButtonUp(object sender, MouseButtonEventArgs e) {
             if (showSettings != null) {
                 showSettings(this, e);
             }
