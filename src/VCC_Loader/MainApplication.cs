@@ -20,12 +20,12 @@ namespace com.rational.ag.loader
         {
             try
             {
-                bool loaderInstanceAlreayRunning;
+                bool firstLoaderInstance;
                 string filePath = System.Reflection.Assembly.GetExecutingAssembly().CodeBase.Replace("file:///", "");
 
-                rationalLoaderMutex = new Mutex(true, "RATIONAL-LoaderMutext", out loaderInstanceAlreayRunning);
+                rationalLoaderMutex = new Mutex(true, "RATIONAL-LoaderMutext", out firstLoaderInstance);
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(filePath));
-                if (loaderInstanceAlreayRunning)
+                if (firstLoaderInstance)
                 {
                     try
                     {

@@ -376,8 +376,7 @@ namespace com.rational.ag.loader {
                 if (File.Exists(Path.Combine(folderTarget.FullName, file.path))) {
 
                     // compare hash and replace file
-                    String temp = fileSystem.createMD5Hash(Path.Combine(folderTarget.FullName, file.path));
-                    if (!temp.Equals(file.hash)) {
+                    if (!fileSystem.createMD5Hash(Path.Combine(folderTarget.FullName, file.path)).Equals(file.hash)) {
                         update.downloadFiles.Add(file);
                         update.decompressFiles.Add(file);
                         update.update = true;
@@ -387,8 +386,7 @@ namespace com.rational.ag.loader {
                 } else if (File.Exists("update/" + file.id)) {
 
                     // compare hash and replace file
-                    String temp = fileSystem.createMD5Hash("update/" + file.id);
-                    if (!temp.Equals(file.hashGzip)) {
+                    if (!fileSystem.createMD5Hash("update/" + file.id).Equals(file.hashGzip)) {
                         update.downloadFiles.Add(file);
                         update.decompressFiles.Add(file);
                         update.update = true;
@@ -400,8 +398,7 @@ namespace com.rational.ag.loader {
                 } else if (File.Exists("update/" + file.path)) {
 
                     // compare hash and replace file
-                    String temp = fileSystem.createMD5Hash("update/" + file.path);
-                    if (!temp.Equals(file.hash)) {
+                    if (!fileSystem.createMD5Hash("update/" + file.path).Equals(file.hash)) {
                         update.downloadFiles.Add(file);
                         update.decompressFiles.Add(file);
                         update.update = true;

@@ -44,13 +44,13 @@ namespace com.rational.ag.loader.io {
 		
 		// delete pkgs folder ************************************************************************
 		public void deletePKGSFolder() {
-			DirectoryInfo updateFolder               = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "../pkgs/"));
+			DirectoryInfo pkgsFolder                 = new DirectoryInfo(Path.Combine(Directory.GetCurrentDirectory(), "../pkgs/"));
 			
-			if(updateFolder.Exists) {
-				Logging.logInformation("Deleting directory: path=" + updateFolder.FullName);
+			if(pkgsFolder.Exists) {
+				Logging.logInformation("Deleting directory: path=" + pkgsFolder.FullName);
 
 				try {
-					Directory.Delete(updateFolder.FullName, true);
+					Directory.Delete(pkgsFolder.FullName, true);
 				} catch(Exception exception) {
 				}
 			}
@@ -167,8 +167,8 @@ namespace com.rational.ag.loader.io {
 				// delete all local files that are not containes within the new one
 				foreach(SoftwareUpdateFile file in localConfiguration.files) {
 					if(!newUpdate.containsFile(file)) {
-						var targetFile       = new FileInfo(Path.Combine(target.FullName, file.path));
-						var targetParentFile = new DirectoryInfo(targetFile.Directory.FullName);
+						var targetFile         = new FileInfo(Path.Combine(target.FullName, file.path));
+						var targetParentFolder = new DirectoryInfo(targetFile.Directory.FullName);
 						
 						try {
 							if(targetFile.Exists) {
@@ -176,9 +176,9 @@ namespace com.rational.ag.loader.io {
 								targetFile.Delete();
 							}
 							
-							if(targetParentFile.GetFiles().Length == 0) {
-								Logging.logInformation("Deleting: folder=" + targetParentFile.FullName);
-								targetParentFile.Delete();
+							if(targetParentFolder.GetFiles().Length == 0) {
+								Logging.logInformation("Deleting: folder=" + targetParentFolder.FullName);
+								targetParentFolder.Delete();
 							}
 						} catch (Exception exception) {
 						}

@@ -370,7 +370,7 @@ namespace com.rational.ag.loader.settings {
                 FileInfo file = new FileInfo(path);
                 string   line = null;
                 string   host = null;
-                string   channel = null;
+                string   softwareKey = null;
                 string   key = null;
                 string   language = null;
                 string   softwareChannel = null;
@@ -382,25 +382,25 @@ namespace com.rational.ag.loader.settings {
                             if (! line.Equals("") && ! line.Equals("=") && line.Contains("=") && ! line.StartsWith("#") && ! line.StartsWith(";")) {
                                 string[] items = line.Split('=');
                                 if (items.Length >= 2) {
-                                    string item1 = items[0].Trim().ToLower();
-                                    string item2 = items[1].Trim();
-                                    if (item1.Equals("update.host")) {
-                                        item2 = item2.Replace("http://", "");
-                                        item2 = item2.Replace("https://", "");
-                                        host = item2;
+                                    string name = items[0].Trim().ToLower();
+                                    string value = items[1].Trim();
+                                    if (name.Equals("update.host")) {
+                                        value = value.Replace("http://", "");
+                                        value = value.Replace("https://", "");
+                                        host = value;
                                     }
-                                    if (item1.Equals("update.mode")) {
-                                        if (item2.Equals("release") || item2.Equals("debug")) {
-                                            updateChannel = item2;
+                                    if (name.Equals("update.mode")) {
+                                        if (value.Equals("release") || value.Equals("debug")) {
+                                            updateChannel = value;
                                         }
-                                    } else if (item1.Equals("update.key")) {
-                                        key = item2;
-                                    } else if (item1.Equals("software.key")) {
-                                        channel = item2;
-                                    } else if (item1.Equals("software.language")) {
-                                        language = item2;
-                                    } else if (item1.Equals("software.channel")) {
-                                        softwareChannel = item2;
+                                    } else if (name.Equals("update.key")) {
+                                        key = value;
+                                    } else if (name.Equals("software.key")) {
+                                        softwareKey = value;
+                                    } else if (name.Equals("software.language")) {
+                                        language = value;
+                                    } else if (name.Equals("software.channel")) {
+                                        softwareChannel = value;
                                     }
                                 }
                             }
@@ -418,8 +418,8 @@ namespace com.rational.ag.loader.settings {
                             set("clientChannel", "release");
                         }
                     }
-                    if (channel != null) {
-                        set("clientKey", channel);
+                    if (softwareKey != null) {
+                        set("clientKey", softwareKey);
                     }
                     if (language != null) {
                         set("clientLanguage", language);
