@@ -42,7 +42,7 @@ namespace com.rational.ag.loader
 
         public void displayProgress(entities.SoftwareUpdateFile file)
         {
-            this.progressBar.Value = (double) file.percent;
+            this.progressBar.Value = file.percent;
             this.valueProgress.Content = file.percent + "% - " + file.path;
             this.valueProgress.Visibility = Visibility.Visible;
             this.labelProgress.Visibility = Visibility.Visible;
@@ -66,7 +66,7 @@ namespace com.rational.ag.loader
 
         public void displayTimer(int value, int seconds)
         {
-            this.progressBar.Value = (double)value;
+            this.progressBar.Value = value;
             this.valueProgress.Content = "Die Aktualisierung startet in " + seconds + " Sekunden";
             this.valueProgress.Visibility = Visibility.Visible;
         }
@@ -90,7 +90,6 @@ namespace com.rational.ag.loader
             check.show();
             this.contentGrid.Children.Add(check);
 
-            check.show();
             this.allowClose = false;
         }
 

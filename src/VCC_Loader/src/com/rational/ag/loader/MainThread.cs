@@ -291,10 +291,10 @@ namespace com.rational.ag.loader {
             // report update to rational server
             httpConnection.sendUpdateReport(update, stopWatch.ElapsedMilliseconds);
 
-            // rewrite settings.xml
+            // rewrite settings
             SettingsContext.set("clientHash", update.hash);
 
-            // execute update.bat
+            // execute update.cmd
             fileSystem.executeUpdateScript();
         }
 

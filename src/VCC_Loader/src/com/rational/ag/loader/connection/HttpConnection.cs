@@ -133,8 +133,7 @@ namespace com.rational.ag.loader.connection {
 				response            = (HttpWebResponse)request.GetResponse();
 
 				DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SoftwareUpdate));
-				object data                           = serializer.ReadObject(response.GetResponseStream());
-				SoftwareUpdate update                 = data as SoftwareUpdate;
+				SoftwareUpdate update                 = serializer.ReadObject(response.GetResponseStream()) as SoftwareUpdate;
 				update.downloadFiles                  = new List<SoftwareUpdateFile>();
 				update.decompressFiles                = new List<SoftwareUpdateFile>();
 

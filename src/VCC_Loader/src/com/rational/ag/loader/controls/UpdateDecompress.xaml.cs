@@ -1,7 +1,6 @@
 using com.rational.ag.loader.io;
 using com.rational.ag.loader.language;
 using System;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -41,7 +40,7 @@ namespace com.rational.ag.loader.controls
         {
             this.count = this.count + 1;
             decompressedSize += update.decompressFiles[count - 1].size;
-            if (count < update.decompressFiles.Count())
+            if (count < update.decompressFiles.Count)
             {
                 this.rationalDonut.Percentage = 100.0 * this.count / update.decompressFiles.Count;
             }

@@ -89,7 +89,7 @@ namespace com.rational.ag.loader.io {
 		
 		// create formatted byte string *************************************************************
 		public static string createFormattedByteString(long bytes) {
-			double value = (double)bytes;
+			double value = bytes;
 			int order = 0;
 			string[] sizes = { "{0:0.00}  B", "{0} KB", "{0} MB", "{0} GB", "{0} TB", "{0} PB", "{0} EB" };
 
@@ -132,7 +132,7 @@ namespace com.rational.ag.loader.io {
 								length += bytesRead;
 								
 								if(length > 0) {
-									file.percent  = Convert.ToInt32(Math.Round((((double)length / (double)file.size) * 100), 0));
+									file.percent  = Convert.ToInt32(Math.Round((((double)length / file.size) * 100), 0));
 								}
 
 								callback(file);
