@@ -47,13 +47,13 @@ namespace com.rational.ag.loader.tests {
 		public void configurationFileReadAgainPutsItsSoftwareFirstOnce() {
 			File.WriteAllText("conf/second.ini", "update.key=software-second\nupdate.mode=debug\n");
 			SettingsContext.loadConfigurationFile("conf/second.ini");
-			File.WriteAllText("conf/third.ini", "update.key=software-third\n");
+			File.WriteAllText("conf/third.ini", "update.key=c29mdHdhcmUtdGhpcmQ=\n");
 			SettingsContext.loadConfigurationFile("conf/third.ini");
 			SettingsContext.loadConfigurationFile("conf/second.ini");
 
 			Assert.Equal("software-second", SettingsContext.getSoftware()[0].key);
 			Assert.Equal("debug", SettingsContext.getSoftware()[0].channel);
-			Assert.Equal("software-third", SettingsContext.getSoftware()[1].key);
+			Assert.Equal("c29mdHdhcmUtdGhpcmQ=", SettingsContext.getSoftware()[1].key);
 			Assert.Single(SettingsContext.getSoftware(), software => software.key == "software-second");
 
 			SettingsContext.enableDebugMode();

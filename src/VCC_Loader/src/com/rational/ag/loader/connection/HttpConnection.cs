@@ -234,6 +234,7 @@ namespace com.rational.ag.loader.connection {
 				Logging.logInformation("Downloading: startByte=" + fileInfo.Length);
 			} else {
 				fileInfo.Delete();
+				fileInfo.Refresh();
 				Logging.logInformation("Downloading: startByte=0");
 			}
 

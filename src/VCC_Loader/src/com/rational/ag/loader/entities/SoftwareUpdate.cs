@@ -11,7 +11,9 @@ namespace com.rational.ag.loader.entities
 	// **********************************************************************************************
 	[DataContract]
 	public class Software {
+		[DataMember]
 		public string key { get; set; }
+		[DataMember]
 		public string channel { get; set; }
 	}
 	

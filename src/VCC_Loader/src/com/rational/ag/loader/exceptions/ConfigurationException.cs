@@ -14,7 +14,7 @@ namespace com.rational.ag.loader.exceptions
 		public ConfigurationException(string message, Exception inner) : base(message, inner) {
 		}
 		
-		protected ConfigurationException(SerializationInfo info, StreamingContext context) {
+		protected ConfigurationException(SerializationInfo info, StreamingContext context) : base(info, context) {
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace com.rational.ag.loader.exceptions
 		public CorruptedFileException(string message, Exception inner) : base(message, inner) {
 		}
 		
-		protected CorruptedFileException(SerializationInfo info, StreamingContext context) {
+		protected CorruptedFileException(SerializationInfo info, StreamingContext context) : base(info, context) {
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace com.rational.ag.loader.exceptions
 		public MaintenanceException(string message, Exception inner) : base(message, inner) {
 		}
 		
-		protected MaintenanceException(SerializationInfo info, StreamingContext context) {
+		protected MaintenanceException(SerializationInfo info, StreamingContext context) : base(info, context) {
 		}
 	}
 }

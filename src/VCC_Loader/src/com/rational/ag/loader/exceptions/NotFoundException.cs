@@ -14,7 +14,7 @@ namespace com.rational.ag.loader.exceptions
 		public NotFoundException(string message, Exception inner) : base(message, inner) {
 		}
 
-		protected NotFoundException(SerializationInfo info, StreamingContext context) {
+		protected NotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) {
 		}
 	}
 }

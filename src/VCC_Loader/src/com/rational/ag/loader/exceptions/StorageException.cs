@@ -14,7 +14,7 @@ namespace com.rational.ag.loader.exceptions
 		public StorageException(string message, Exception inner) : base(message, inner) {
 		}
 		
-		protected StorageException(SerializationInfo info, StreamingContext context) {
+		protected StorageException(SerializationInfo info, StreamingContext context) : base(info, context) {
 		}
 	}
 }

@@ -49,8 +49,9 @@ namespace com.rational.ag.loader.settings {
             loadSettings();
             loadSoftware();
             if (File.Exists("conf/configuration.ini")) {
-                loadConfigurationFile("conf/configuration.ini");
-                File.Delete("conf/configuration.ini");
+                if (loadConfigurationFile("conf/configuration.ini")) {
+                    File.Delete("conf/configuration.ini");
+                }
             }
 
         }
@@ -252,9 +253,11 @@ namespace com.rational.ag.loader.settings {
         public static void saveUpdate(SoftwareUpdate update) {
             SQLiteConnection connection = null;
             SQLiteCommand command = null;
+            SQLiteTransaction transaction = null;
             try {
                 string           updateKey      = Guid.NewGuid().ToString("N").ToUpper();
                 connection      = DatabaseConnection.createConnection();
+                transaction     = connection.BeginTransaction();
                 command         = new SQLiteCommand(DatabaseScripts.updates_insert, connection);
                 command.Parameters.AddWithValue("@key", updateKey);
                 command.Parameters.AddWithValue("@hash", update.hash);
@@ -265,6 +268,7 @@ namespace com.rational.ag.loader.settings {
                 command.ExecuteNonQuery();
                 foreach (SoftwareUpdateFile file in update.files) {
                     command.Parameters.Clear();
+                    command.Dispose();
                     command         = new SQLiteCommand(DatabaseScripts.files_insert, connection);
                     command.Parameters.AddWithValue("@id", file.id);
                     command.Parameters.AddWithValue("@updateKey", updateKey);
@@ -273,6 +277,7 @@ namespace com.rational.ag.loader.settings {
                     command.Parameters.AddWithValue("@size", file.size);
                     command.ExecuteNonQuery();
                 }
+                transaction.Commit();
             } catch (Exception exception) {
                 Logging.logError(exception);
             } finally {
@@ -365,7 +370,8 @@ namespace com.rational.ag.loader.settings {
 
         #region configuration file methods
 
-        public static void loadConfigurationFile(string path) {
+        public static bool loadConfigurationFile(string path) {
+            bool loaded = false;
             try {
                 FileInfo file = new FileInfo(path);
                 string   line = null;
@@ -380,7 +386,7 @@ namespace com.rational.ag.loader.settings {
                         while ((line = reader.ReadLine()) != null) {
                             line = line.Trim();
                             if (! line.Equals("") && ! line.Equals("=") && line.Contains("=") && ! line.StartsWith("#") && ! line.StartsWith(";")) {
-                                string[] items = line.Split('=');
+                                string[] items = line.Split(new char[] { '=' }, 2);
                                 if (items.Length >= 2) {
                                     string name = items[0].Trim().ToLower();
                                     string value = items[1].Trim();
@@ -432,11 +438,13 @@ namespace com.rational.ag.loader.settings {
                         }
                     }
                 }
+                loaded = true;
             } catch (Exception exception) {
                 Logging.logError(exception);
             }
             loadSettings();
             loadSoftware();
+            return loaded;
         }
 
         #endregion
